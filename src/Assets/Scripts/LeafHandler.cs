@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class LeafHandler : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
