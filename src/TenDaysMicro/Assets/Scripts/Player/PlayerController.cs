@@ -151,7 +151,7 @@ public class PlayerController : MonoBehaviour {
 					newDir = AnimationHandler.Direction.DownRight;
 
 				rakeTime = -1;
-				anim.SetState("Rake", newDir);
+				anim.SetState("Rake", newDir, 0);
 				rakeTimer.Start(.15f, Rake);
 			}
 		}

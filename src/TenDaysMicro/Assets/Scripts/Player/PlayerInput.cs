@@ -101,7 +101,10 @@ namespace PlayerInput {
 		public abstract bool ButtonDown(InputButton button);
 		public abstract float Axis(InputAxis axis);
 
-		public void Vibrate(float time, float left, float right) { } 
+		public void Vibrate(float time, float left, float right) {
+			VibrateInternal(left, right);
+			new SimpleTimer(time, () => VibrateInternal(0, 0));
+		}
 
 		public void SetTarget(TTarget target) {
 			if(this.target != target) {
