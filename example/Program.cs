@@ -13,7 +13,7 @@ while ((line = Console.ReadLine()) != null)
         .Select(n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out float value) ? value : float.NaN).ToArray();
     if (numbers.Length != 7 || numbers.Any(float.IsNaN) || numbers[1] < 1 || numbers[1] > 4)
     {
-        Console.Error.WriteLine("skipped, not seven numbers 'frames pad leftX leftY rightX rightY start': " + line);
+        Console.Error.WriteLine("skipped, not seven numbers 'frames pad(1-4) leftX leftY rightX rightY start': " + line);
         continue;
     }
     var pad = (XboxController)(int)numbers[1];

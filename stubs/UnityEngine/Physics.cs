@@ -74,18 +74,19 @@ namespace UnityEngine
 
         public bool isGrounded { get; private set; }
 
-        // sideways motion is free; a downward part stops on the top of a static collider beneath
+        // sideways motion is free; a downward part stops on the top of a static collider beneath, and one that ends within
+        // skinWidth of it rests on it
         public void Move(Vector3 motion)
         {
             Bounds box = bounds;
             box.center += new Vector3(motion.x, 0, motion.z);
             float? floor = Physics.FloorBelow(box, box.min.y + skinWidth, Physics.StaticColliders(this));
-            if (floor.HasValue && box.min.y + motion.y < floor.Value)
+            isGrounded = floor.HasValue && motion.y <= 0 && box.min.y + motion.y <= floor.Value + skinWidth;
+            if (isGrounded)
             {
                 motion.y = floor.Value - box.min.y;
             }
             transform.position += motion;
-            isGrounded = floor.HasValue && bounds.min.y - floor.Value <= skinWidth;
         }
     }
 

@@ -67,7 +67,6 @@ namespace UnityEngine
     {
         public Vector3[] vertices { get; private set; } = new Vector3[0];
         public Vector2[] uv { get; private set; } = new Vector2[0];
-        public int[] triangles { get; private set; } = new int[0];
         public Bounds bounds { get; private set; }
 
         public void SetVertices(List<Vector3> vertices)
@@ -80,9 +79,9 @@ namespace UnityEngine
             uv = uvs.ToArray();
         }
 
+        // the triangles only draw the mesh, and nothing is drawn here
         public void SetTriangles(int[] triangles, int submesh)
         {
-            this.triangles = triangles.ToArray();
         }
 
         public void RecalculateBounds()
