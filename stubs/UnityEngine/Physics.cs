@@ -68,7 +68,7 @@ namespace UnityEngine
         public Vector3 center;
         public float radius = .5f;
         public float height = 2;
-        public float skinWidth = .08f;
+        const float skinWidth = .08f;
 
         internal override Bounds localBounds => new Bounds(center, new Vector3(radius * 2, height, radius * 2));
 
@@ -94,15 +94,14 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public bool isKinematic;
-        public float mass = 1;
-        internal Vector3 angularVelocity;
+        Vector3 angularVelocity;
         Vector3 force, torque;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (mode == ForceMode.Impulse)
             {
-                velocity += force * (1 / mass);
+                velocity += force;
             }
             else
             {
@@ -126,12 +125,12 @@ namespace UnityEngine
             this.torque += transform.rotation * torque;
         }
 
-        // integrates the forces of the last frame and gravity (unit inertia); a body that comes down onto a static collider rests on its top
+        // integrates the forces of the last frame and gravity (mass 1, unit inertia); a body that comes down onto a static collider rests on its top
         internal void Step(float deltaTime, List<Collider> statics)
         {
             if (!isKinematic)
             {
-                velocity += (Physics.gravity + force * (1 / mass)) * deltaTime;
+                velocity += (Physics.gravity + force) * deltaTime;
                 angularVelocity += torque * deltaTime;
                 var collider = GetComponent<Collider>();
                 float bottom = collider == null ? transform.position.y : collider.bounds.min.y;

@@ -86,11 +86,6 @@ namespace UnityEngine
 
         public void RecalculateBounds()
         {
-            if (vertices.Length == 0)
-            {
-                bounds = new Bounds();
-                return;
-            }
             var min = new Vector3(vertices.Min(v => v.x), vertices.Min(v => v.y), vertices.Min(v => v.z));
             var max = new Vector3(vertices.Max(v => v.x), vertices.Max(v => v.y), vertices.Max(v => v.z));
             bounds = new Bounds((min + max) * .5f, max - min);
