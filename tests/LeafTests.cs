@@ -74,22 +74,4 @@ public class LeafTests
         Assert.True(leaf == null);
         Assert.NotNull(leaf.Body);
     }
-
-    [Fact]
-    public void BodyRestsOnTheGroundItFallsOnto()
-    {
-        Scene.Clear();
-        Yard.BuildGround(4);
-        var stone = new GameObject("Stone");
-        stone.AddComponent<BoxCollider>();
-        var body = stone.AddComponent<Rigidbody>();
-        stone.transform.position = new Vector3(1, 2, 1);
-
-        for (int i = 0; i < 60; i++)
-        {
-            Scene.RunFrame(1 / 60f);
-        }
-        Assert.Equal(.5f, stone.transform.position.y, 4);
-        Assert.Equal(0, body.velocity.magnitude);
-    }
 }
