@@ -71,6 +71,22 @@ public class EngineTests
         Scene.RunFrame(1 / 60f);
         Scene.RunFrame(1 / 60f);
         Assert.Equal(10, near.SetDepth);
+
+        // a capsule or sphere item beside two sprites between it and the camera sits behind the nearer one, whatever the hits' order
+        foreach (var custom in new[] { IsoItem.CustomSort.Capsule, IsoItem.CustomSort.Sphere })
+        {
+            Scene.Clear();
+            new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+            new GameObject("IsoHandler").AddComponent<IsoHandler>();
+            var gardener = Sprite("Gardener", 0);
+            gardener.transform.position = new Vector3(.8f, 0, 0);
+            gardener.Custom = custom;
+            Sprite("Far", -2.6f);
+            var between = Sprite("Between", -2);
+
+            Scene.RunFrame(1 / 60f);
+            Assert.True(between.SetDepth < gardener.SetDepth);
+        }
     }
 
     [Fact]

@@ -181,7 +181,7 @@ public class IsoHandler : MonoBehaviour
                                 {
                                     if (closestHit == null || newDot < closestDot)
                                     {
-                                        closestDot = hit.distance;
+                                        closestDot = newDot;
                                         closestHit = hitItem;
                                     }
                                 }
@@ -221,7 +221,7 @@ public class IsoHandler : MonoBehaviour
                                 {
                                     if (closestHit == null || newDot < closestSphereDot)
                                     {
-                                        closestSphereDot = hit.distance;
+                                        closestSphereDot = newDot;
                                         closestHit = hitItem;
                                     }
                                 }
