@@ -11,7 +11,7 @@ public class AnimationHandler : MonoBehaviour
     private Material mat;
     private Mesh mesh;
     private AnimationInfo animationInfo;
-    private Vector3 spriteSize = new Vector2();
+    private Vector3 spriteSize = new Vector3();
     private List<Vector3> verts = new List<Vector3>
     {
         new Vector3(1, 1, 0),
@@ -55,7 +55,7 @@ public class AnimationHandler : MonoBehaviour
 
     void UpdateMat()
     {
-        spriteSize = new Vector3(animationInfo.Sheet.width * .25f, (float)(animationInfo.Sheet.height / animationInfo.Frames), 1);
+        spriteSize = new Vector3(animationInfo.Sheet.width * .25f, animationInfo.Sheet.height / animationInfo.Frames, 1);
         mat.SetTexture("_MainTex", animationInfo.Sheet);
     }
 

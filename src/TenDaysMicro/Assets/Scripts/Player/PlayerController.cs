@@ -16,7 +16,7 @@ public class PlayerController : MonoBehaviour {
 	public float PushPower = 2;
 
 	public float TimeToPushRake = 0.3f;
-	Vector3 rakeDir = new Vector2();
+	Vector3 rakeDir = new Vector3();
 	public float RakeBackDist = 0.8f;
 	public float RakeBackTime = 0.2f;
 	Vector3 rakeBackStart = new Vector3();
@@ -125,7 +125,7 @@ public class PlayerController : MonoBehaviour {
 		// Rake
 		if (state == State.Walking) {
 			rakeDir.x = input.Axis(InputSource<PlayerController>.InputAxis.RakeX);
-			rakeDir.z = input.Axis(InputSource<PlayerController>.InputAxis.RakeY); ;
+			rakeDir.z = input.Axis(InputSource<PlayerController>.InputAxis.RakeY);
 			if (rakeDir.magnitude < 0.2f) {
 				rakeTime = 0;
 			} else {
