@@ -42,8 +42,7 @@ public class LeafPhysics : MonoBehaviour
             }
             else
             {
-                float diff2 = System.Math.Max(-t, System.Math.Min(t, target - current));
-                current += diff2;
+                current += System.Math.Max(-t, System.Math.Min(t, target - current));
             }
         }
     }

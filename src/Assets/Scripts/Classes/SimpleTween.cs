@@ -209,13 +209,11 @@ public class SimpleTween
 		{
 			t = d;
 		}
-		float val = 0;
-		val = thisTween(instant ? 1 : t, b, c, instant ? 1 : d);
+		float val = thisTween(instant ? 1 : t, b, c, instant ? 1 : d);
 
-		int p = (int)val;
 		if(toInt)
 		{
-			val = p;
+			val = (int)val;
 		}
 		this.tweenValue = val;
 		if(OnUpdate != null)
