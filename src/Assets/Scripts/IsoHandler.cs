@@ -81,10 +81,6 @@ public class IsoHandler : MonoBehaviour
         camUp = mainCamera.transform.up;
         camPos = mainCamera.transform.position;
 
-        float camVertSize = mainCamera.orthographicSize * 2;
-        float camHorizSize = camVertSize * mainCamera.aspect;
-        Vector3 cornerPos = mainCamera.ViewportToWorldPoint(Vector3.zero);
-
         ordered.Clear();
         nextDepth = 10;
 
@@ -100,33 +96,30 @@ public class IsoHandler : MonoBehaviour
             objectList[a].MarkTemp = false;
             objectList[a].MarkPerm = false;
         }
-        Ray ray = new Ray();
-        ray.direction = camForward;
-        Ray ray2 = new Ray();
-        ray2.direction = -camForward;
+        Ray awayFromCamera = new Ray();
+        awayFromCamera.direction = camForward;
+        Ray towardCamera = new Ray();
+        towardCamera.direction = -camForward;
 
         int layer = LayerMask.GetMask("iso_piece", "leaf", "player_controller", "iso_piece_no_collide");
-        int layer2 = LayerMask.GetMask("iso_piece", "iso_piece_no_collide");
 
         for (int a = spriteList.Count, i = 0; i < a; i++)
         {
             var sprite = spriteList[i];
-            var cameraSpace = mainCamera.WorldToViewportPoint(sprite.transform.position);
-            sprite.CameraSpace = cameraSpace;
+            sprite.CameraSpace = mainCamera.WorldToViewportPoint(sprite.transform.position);
 
             Vector3 pos = sprite.transform.position;
-            ray2.origin = pos;
-            ray.origin = pos;
+            towardCamera.origin = pos;
+            awayFromCamera.origin = pos;
 
-            DepthHitCheck(sprite, ray2, sprite.CameraSpace.z, layer, false);
-            DepthHitCheck(sprite, ray, 50, layer, true);
+            DepthHitCheck(sprite, towardCamera, sprite.CameraSpace.z, layer, false);
+            DepthHitCheck(sprite, awayFromCamera, 50, layer, true);
         }
 
         for (int a = objectList.Count, i = 0; i < a; i++)
         {
-            var sprite = objectList[i];
-            var cameraSpace = mainCamera.WorldToViewportPoint(sprite.LinkedImage.transform.position);
-            sprite.CameraSpace = cameraSpace;
+            var obj = objectList[i];
+            obj.CameraSpace = mainCamera.WorldToViewportPoint(obj.LinkedImage.transform.position);
         }
         objectList.Sort((a, b) => b.ObjectManualDepth - a.ObjectManualDepth);
         for (int i = 0; i < objectList.Count - 1; i++)
@@ -279,9 +272,9 @@ public class IsoHandler : MonoBehaviour
         item.MarkPerm = true;
 
         item.SetDepth = nextDepth + item.Thickness;
-        Vector3 camPos = item.CameraSpace;
-        camPos.z = nextDepth + item.Thickness;
-        item.LinkedImage.transform.position = mainCamera.ViewportToWorldPoint(camPos);
+        Vector3 viewportPos = item.CameraSpace;
+        viewportPos.z = nextDepth + item.Thickness;
+        item.LinkedImage.transform.position = mainCamera.ViewportToWorldPoint(viewportPos);
         nextDepth += .01f + item.Thickness * 2;
     }
 }
