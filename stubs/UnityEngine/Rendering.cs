@@ -13,7 +13,7 @@ namespace UnityEngine
     public class Camera : Component
     {
         public float orthographicSize = 5;
-        public float aspect = 16f / 9;
+        const float aspect = 16f / 9;
         public TransparencySortMode transparencySortMode;
 
         public static Camera main => FindObjectOfType<Camera>();
